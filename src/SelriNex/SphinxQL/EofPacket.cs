@@ -1,0 +1,58 @@
+namespace SelriNex.SphinxQL
+{
+	internal sealed partial class EofPacket : SphinxPacketReader
+	{
+		internal int GetWarningCount()
+		{
+			return warningCount;
+		}
+
+		private void SetWarningCount(int value)
+		{
+			warningCount = value;
+		}
+
+		internal ColumnType GetStatus()
+		{
+			return status;
+		}
+
+		private void SetStatus(ColumnType value)
+		{
+			status = value;
+		}
+
+		internal override void ReadPayload()
+		{
+			this.ReadHeader();
+			this.payload = this.reader.ReadBytes(this.GetHeader().GetSecondValue());
+			this.ParseBody();
+		}
+		
+		private void ParseBody()
+		{
+			this.SetWarningCount(EndianBitConverter.ReadInt16(this.payload, 1));
+			this.SetStatus((ColumnType)EndianBitConverter.ReadInt16(this.payload, 3));
+		}
+
+		internal static EofPacket Parse(SearchCounters header, byte[] data)
+		{
+			EofPacket packet = new EofPacket(null);
+			packet.SetHeader(header);
+			packet.payload = data;
+			EofPacket packet2 = packet;
+			packet2.ParseBody();
+			return packet2;
+		}
+
+		protected override void TraceDebug(string message)
+		{
+		}
+
+		private byte[] payload;
+
+		private int warningCount;
+
+		private ColumnType status;
+	}
+}

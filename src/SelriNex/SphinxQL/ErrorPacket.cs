@@ -1,0 +1,45 @@
+using System;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Text;
+namespace SelriNex.SphinxQL
+{
+	internal sealed class ErrorPacket : SphinxPacketReader
+	{
+		internal override void ReadPayload()
+		{
+			byte[] array = this.reader.ReadBytes(this.GetHeader().GetSecondValue() - 1);
+			int num = (array[array.Length - 1] == 0) ? (array.Length - 9) : (array.Length - 8);
+			this.SetErrorCode(Convert.ToInt32(Encoding.UTF8.GetString(array, 3, 5)));
+			this.SetMessage(Encoding.UTF8.GetString(array, 8, num));
+		}
+
+		protected override void TraceDebug(string message)
+		{
+		}
+
+		internal string GetMessage()
+		{
+			return message;
+		}
+
+		private void SetMessage(string value)
+		{
+			message = value;
+		}
+
+		internal int GetErrorCode()
+		{
+			return errorCode;
+		}
+
+		private void SetErrorCode(int value)
+		{
+			errorCode = value;
+		}
+
+		private string message;
+
+		private int errorCode;
+	}
+}

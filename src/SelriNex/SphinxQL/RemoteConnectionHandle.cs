@@ -1,0 +1,20 @@
+using System;
+namespace SelriNex.SphinxQL
+{
+	internal sealed class RemoteConnectionHandle : MarshalByRefObject, CommitContext
+	{
+		internal RemoteConnectionHandle(SphinxQLConnection connection)
+		{
+			this.connection = connection;
+		}
+
+		Guid CommitContext.GetId()
+		{
+			return id;
+		}
+
+		private readonly SphinxQLConnection connection;
+
+		private readonly Guid id = Guid.NewGuid();
+	}
+}

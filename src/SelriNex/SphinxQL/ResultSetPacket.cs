@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using SelriNex.NativeApi;
+namespace SelriNex.SphinxQL
+{
+	internal sealed class ResultSetPacket : ResultSetBase
+	{
+		internal ResultSetPacket(BinaryReader reader, SearchCounters header, int fieldCount, Encoding encoding) : base(reader)
+		{
+			this.encoding = encoding;
+			SetHeader(header);
+			SetPosition(fieldCount);
+		}
+
+		internal IList<RowMetadata> GetMetadata()
+		{
+			return metadata;
+		}
+
+		internal IList<FieldPacket> GetColumnDefinitions()
+		{
+			return columns;
+		}
+
+		private void SetColumnDefinitions(IList<FieldPacket> value)
+		{
+			columns = value;
+		}
+
+		internal override bool HasRows()
+		{
+			return hasRows;
+		}
+
+		internal override int GetColumnCount()
+		{
+			return -1;
+		}
+
+		internal override void ReadPayload()
+		{
+			this.reader.ReadByte();
+			ReadColumnDefinitions();
+			BuildMetadata();
+			ReadEndOfColumns();
+			CheckForRows();
+		}
+
+		internal override IList<RowData> GetRows()
+		{
+			IList<RowData> result;
+			try
+			{
+				bool flag = this.isEof || (!LicenseValidator.IsLicensed() && this.rowsRead >= 5);
+				if (flag)
+				{
+					IList<RowData> list = null;
+					result = list;
+				}
+				else
+				{
+					bool flag2 = !this.firstRowReturned;
+					if (flag2)
+					{
+						this.firstRowReturned = true;
+						result = this.ReadRow();
+					}
+					else
+					{
+						this.ReadNextPacket();
+						result = this.ReadRow();
+					}
+				}
+			}
+			catch (IOException innerException)
+			{
+				throw new SphinxQLException("Failed to get the next data row", innerException);
+			}
+
+			return result;
+		}
+
+		internal int CountRemainingRows()
+		{
+			int num = 0;
+			while (!this.isEof)
+			{
+				this.ReadNextPacket();
+				bool flag = !this.isEof;
+				if (flag)
+				{
+					num++;
+				}
+			}
+
+			return num;
+		}
+
+		protected override void TraceDebug(string message)
+		{
+		}
+		
+		private IList<RowData> ReadRow()
+		{
+			bool flag = this.isEof;
+			IList<RowData> result;
+			if (flag)
+			{
+				result = null;
+			}
+			else
+			{
+				List<RowData> list = new List<RowData>();
+				using (BinaryReader binaryReader = new BinaryReader(new MemoryStream(this.rowBuffer)))
+				{
+					for (int i = 0; i < this.GetColumnDefinitions().Count; i++)
+					{
+						RowData rowData = new RowData();
+						rowData.SetColumnName(this.GetColumnDefinitions()[i].ColumnName());
+						rowData.SetColumnType(this.GetColumnDefinitions()[i].ColumnType());
+						RowData rowData2 = rowData;
+						string text = BinaryReaderExtensions.ReadString(binaryReader, this.encoding);
+						bool flag2 = text != null;
+						if (flag2)
+						{
+							try
+							{
+								switch (this.GetColumnDefinitions()[i].ColumnType())
+								{
+								case MySqlType.Decimal:
+									rowData2.SetValue(decimal.Parse(text, CultureInfo.InvariantCulture));
+									break;
+								case MySqlType.Long:
+									rowData2.SetValue(long.Parse(text, CultureInfo.InvariantCulture));
+									break;
+								case MySqlType.LongLong:
+									rowData2.SetValue(decimal.Parse(text, CultureInfo.InvariantCulture));
+									break;
+								case MySqlType.Float:
+									rowData2.SetValue(float.Parse(text, CultureInfo.InvariantCulture));
+									break;
+								case MySqlType.String:
+									rowData2.SetValue(text);
+									break;
+								default:
+									throw new ArgumentOutOfRangeException(string.Empty, "Unknown MySQL data type when mapping value to CLR type");
+								}
+							}
+							catch (FormatException innerException)
+							{
+								throw new SphinxQLException(string.Format("The value: {0}, is not valid for the type: {1}", text, rowData2.GetColumnName()), innerException);
+							}
+						}
+						else
+						{
+							rowData2.SetValue(null);
+							rowData2.SetIsSet(true);
+						}
+						list.Add(rowData2);
+					}
+					this.rowsRead++;
+					result = list;
+				}
+			}
+			return result;
+		}
+		
+		private void CheckForRows()
+		{
+			this.ReadNextPacket();
+			bool flag = this.isEof;
+			if (flag)
+			{
+				this.hasRows = false;
+			}
+			else
+			{
+				this.hasRows = true;
+			}
+		}
+		
+		private void ReadNextPacket()
+		{
+			SearchCounters header = BinaryReaderExtensions.ReadPacketHeader(this.reader);
+			this.rowBuffer = this.reader.ReadBytes(header.GetSecondValue());
+			bool flag = this.rowBuffer[0] == 254;
+			if (flag)
+			{
+				this.isEof = true;
+				EofPacket eofPacket = EofPacket.Parse(header, this.rowBuffer);
+				this.SetCompleted(EnumFlagHelper.HasFlagSet(eofPacket.GetStatus(), ColumnType.HasMoreResults));
+			}
+		}
+		
+		private void BuildMetadata()
+		{
+			this.metadata = new List<RowMetadata>(this.GetColumnDefinitions().Count);
+			int num = 0;
+			for (int i = 0; i < this.GetColumnDefinitions().Count; i++)
+			{
+				FieldPacket field = this.GetColumnDefinitions()[i];
+				bool isPrimaryKey = i == 0;
+				this.metadata.Add(new RowMetadata(num++, field.ColumnName(), field.ClrType(), isPrimaryKey, field.TableName(), field.OriginalTableName(), field.OriginalColumnName(), field.ColumnLength()));
+			}
+		}
+
+		private void ReadColumnDefinitions()
+		{
+			this.SetColumnDefinitions(new List<FieldPacket>(this.GetPosition()));
+			for (int i = 0; i < this.GetPosition(); i++)
+			{
+				FieldPacket field = new FieldPacket(this.reader);
+				field.ReadPayload();
+				this.GetColumnDefinitions().Add(field);
+			}
+		}
+		
+		private void ReadEndOfColumns()
+		{
+			EofPacket eofPacket = new EofPacket(this.reader);
+			eofPacket.ReadPayload();
+			this.SetCompleted(EnumFlagHelper.HasFlagSet(eofPacket.GetStatus(), ColumnType.HasMoreResults));
+		}
+
+		
+		private readonly Encoding encoding;
+
+		private bool hasRows;
+
+		private byte[] rowBuffer;
+
+		private bool isEof;
+
+		private bool firstRowReturned;
+
+		private int rowsRead;
+
+		private IList<RowMetadata> metadata;
+
+		private IList<FieldPacket> columns;
+	}
+}

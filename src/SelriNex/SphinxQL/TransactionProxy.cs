@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Remoting.Lifetime;
+using System.Transactions;
+namespace SelriNex.SphinxQL
+{
+	internal sealed class TransactionProxy : MarshalByRefObject
+	{
+		public byte[] BeginTransaction(CommitContext context)
+		{
+			EnlistedTransaction transaction = new EnlistedTransaction(context, new CommittableTransaction());
+			TransactionProxy.transactions.Add(transaction.GetId(), transaction);
+			byte[] transmitterPropagationToken = TransactionInterop.GetTransmitterPropagationToken(transaction.GetTransaction());
+			Transaction transactionFromTransmitterPropagationToken = TransactionInterop.GetTransactionFromTransmitterPropagationToken(transmitterPropagationToken);
+			transactionFromTransmitterPropagationToken.EnlistVolatile(new TransactionProxy.EnlistmentNotifier(context), EnlistmentOptions.None);
+			return transmitterPropagationToken;
+		}
+
+		public void CommitTransaction(Guid id)
+		{
+			EnlistedTransaction transaction = TransactionProxy.FindTransaction(id);
+			bool flag = transaction != null;
+			if (flag)
+			{
+				transaction.GetTransaction().Commit();
+			}
+		}
+
+		public void RollbackTransaction(Guid id)
+		{
+			EnlistedTransaction transaction = TransactionProxy.FindTransaction(id);
+			bool flag = transaction != null;
+			if (flag)
+			{
+				transaction.GetTransaction().Rollback();
+			}
+		}
+
+		public static TransactionProxy GetProxy()
+		{
+			bool flag = TransactionProxy.instance == null;
+			if (flag)
+			{
+				AppDomain appDomain = AppDomain.CreateDomain("SelriNexProxy", AppDomain.CurrentDomain.Evidence, AppDomain.CurrentDomain.SetupInformation);
+				TransactionProxy.instance = (TransactionProxy)appDomain.CreateInstanceAndUnwrap(typeof(TransactionProxy).Assembly.FullName, typeof(TransactionProxy).FullName);
+				TransactionProxy.sponsor = new ClientSponsor();
+				TransactionProxy.sponsor.Register(TransactionProxy.instance);
+			}
+			return TransactionProxy.instance;
+		}
+
+		private static EnlistedTransaction FindTransaction(Guid id)
+		{
+			bool flag = TransactionProxy.transactions.ContainsKey(id);
+			EnlistedTransaction result;
+			if (flag)
+			{
+				result = TransactionProxy.transactions[id];
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		private static readonly Dictionary<Guid, EnlistedTransaction> transactions = new Dictionary<Guid, EnlistedTransaction>();
+
+		private static TransactionProxy instance;
+
+		private static ClientSponsor sponsor;
+
+		private sealed class EnlistmentNotifier : IEnlistmentNotification, ISinglePhaseNotification
+		{
+			public EnlistmentNotifier(CommitContext context)
+			{
+				this.context = context;
+			}
+
+			public void SinglePhaseCommit(SinglePhaseEnlistment enlistment)
+			{
+				this.context.Commit();
+				enlistment.Committed();
+			}
+
+			public void Prepare(PreparingEnlistment enlistment)
+			{
+				enlistment.Prepared();
+			}
+
+			public void Commit(Enlistment enlistment)
+			{
+				this.context.Commit();
+				enlistment.Done();
+			}
+
+			public void Rollback(Enlistment enlistment)
+			{
+				this.context.Rollback();
+				enlistment.Done();
+			}
+
+			public void InDoubt(Enlistment enlistment)
+			{
+				this.context.Rollback();
+				enlistment.Done();
+			}
+
+			private readonly CommitContext context;
+		}
+	}
+}
