@@ -13,6 +13,16 @@ namespace SelriNex.SphinxQL
 			return id;
 		}
 
+		void CommitContext.Commit()
+		{
+			connection.Execute("COMMIT");
+		}
+
+		void CommitContext.Rollback()
+		{
+			connection.Execute("ROLLBACK");
+		}
+
 		private readonly SphinxQLConnection connection;
 
 		private readonly Guid id = Guid.NewGuid();

@@ -1,0 +1,12 @@
+using System;
+namespace SelriNex.SphinxQL
+{
+	/// <summary>
+	/// The server status word.
+	/// </summary>
+	[Flags]
+	internal enum ColumnType
+	{
+		HasMoreResults = 8
+	}
+}
