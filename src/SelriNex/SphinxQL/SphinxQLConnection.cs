@@ -107,11 +107,7 @@ namespace SelriNex.SphinxQL
 				int status = IPAddress.NetworkToHostOrder(response.ReadInt16());
 				response.ReadInt16();
 				BinaryReader reply = new BinaryReader(new MemoryStream(response.ReadBytes(IPAddress.NetworkToHostOrder(response.ReadInt32()))));
-				if (status == ApiWarning)
-				{
-					ReadApiString(reply);
-				}
-				else if (status != ApiOk)
+				if (status != ApiOk)
 				{
 					throw new SphinxQLException(ReadApiString(reply));
 				}
@@ -184,8 +180,6 @@ namespace SelriNex.SphinxQL
 		private const int ExcerptCommandVersion = 0x104;
 
 		private const int ApiOk = 0;
-
-		private const int ApiWarning = 3;
 
 		private readonly string host;
 
