@@ -1,6 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using SelriNex.SphinxQL;
 using Xunit;
 namespace SelriNex.Tests
@@ -39,6 +44,45 @@ namespace SelriNex.Tests
 			Assert.Equal(5, connection.Execute("SELECT id FROM docs WHERE MATCH('capped')").Count);
 			Assert.Equal(7L, connection.Execute("SELECT COUNT(*) FROM docs WHERE MATCH('capped')")[0][0].GetValue());
 			connection.Close();
+		}
+
+		[Fact]
+		public void GreetingThatArrivesInTwoPiecesIsReadWhole()
+		{
+			byte[] greeting = new byte[] { 10 }.Concat(Encoding.UTF8.GetBytes("2.2.11-id64-release\0")).Concat(new byte[4 + 8 + 1 + 2]).Concat(new byte[] { 0x21 }).Concat(new byte[2 + 26]).ToArray();
+			SphinxQLConnection connection = OpenAgainst(socket =>
+			{
+				socket.Send(BitConverter.GetBytes(greeting.Length).Take(3).Concat(new byte[1]).Concat(greeting.Take(2)).ToArray());
+				Thread.Sleep(500);
+				socket.Send(greeting.Skip(2).ToArray());
+				socket.Receive(new byte[256]);
+				socket.Send(new byte[] { 7, 0, 0, 2, 0, 0, 0, 2, 0, 0, 0 });
+			});
+			connection.Close();
+		}
+
+		[Fact]
+		public void ResetBeforeTheGreetingGivesTheSocketError()
+		{
+			SocketException error = Assert.Throws<SocketException>(() => OpenAgainst(socket => socket.LingerState = new LingerOption(true, 0)));
+			Assert.Equal(SocketError.ConnectionReset, error.SocketErrorCode);
+		}
+
+		private static SphinxQLConnection OpenAgainst(Action<Socket> server)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Task.Run(() =>
+			{
+				using (Socket socket = listener.AcceptSocket())
+				{
+					server(socket);
+				}
+			});
+			SphinxQLConnection connection = new SphinxQLConnection("localhost", ((IPEndPoint)listener.LocalEndpoint).Port);
+			connection.Open();
+			listener.Stop();
+			return connection;
 		}
 
 		[Theory]

@@ -51,11 +51,36 @@ namespace SelriNex.SphinxQL
 		internal static Task<byte[]> ReceivePacketAsync(this Socket socket)
 		{
 			byte[] buffer = new byte[4];
-			return socket.ReceiveAsync(buffer, 0, 3, SocketFlags.None).ContinueWith((Task<int> headerTask) => BinaryReaderExtensions.ToInt32LittleEndian(buffer) + 1).ContinueWith(delegate(Task<int> lengthTask)
+			return socket.ReceiveAllAsync(buffer, 0, 3).ContinueWith(delegate(Task<int> headerTask)
 			{
-				Array.Resize<byte>(ref buffer, lengthTask.Result + buffer.Length);
-				return socket.ReceiveAsync(buffer, 3, lengthTask.Result, SocketFlags.None).ContinueWith((Task<int> bodyTask) => buffer);
+				headerTask.GetAwaiter().GetResult();
+				return BinaryReaderExtensions.ToInt32LittleEndian(buffer) + 1;
+			}).ContinueWith(delegate(Task<int> lengthTask)
+			{
+				Array.Resize<byte>(ref buffer, lengthTask.GetAwaiter().GetResult() + buffer.Length);
+				return socket.ReceiveAllAsync(buffer, 3, lengthTask.Result).ContinueWith(delegate(Task<int> bodyTask)
+				{
+					bodyTask.GetAwaiter().GetResult();
+					return buffer;
+				});
 			}).Unwrap<byte[]>();
+		}
+
+		/// <summary>
+		/// Receives until size bytes have come or the peer has closed, and gives their count; a
+		/// receive's fault is passed on as it is.
+		/// </summary>
+		internal static Task<int> ReceiveAllAsync(this Socket socket, byte[] buffer, int offset, int size)
+		{
+			return socket.ReceiveAsync(buffer, offset, size, SocketFlags.None).ContinueWith(delegate(Task<int> receiveTask)
+			{
+				int received = receiveTask.GetAwaiter().GetResult();
+				if (received == 0 || received == size)
+				{
+					return Task.FromResult(received);
+				}
+				return socket.ReceiveAllAsync(buffer, offset + received, size - received).ContinueWith((Task<int> restTask) => received + restTask.GetAwaiter().GetResult());
+			}).Unwrap<int>();
 		}
 	}
 }
