@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using System.Reflection;
 using SelriNex.SphinxQL;
 using Xunit;
 namespace SelriNex.Tests
@@ -21,6 +24,15 @@ namespace SelriNex.Tests
 			Assert.Single(other.Execute("SELECT id FROM docs WHERE MATCH('committed')"));
 			other.Close();
 			connection.Close();
+		}
+
+		[Fact]
+		public void BeginThatFailsUnderMonoKeepsNoTransaction()
+		{
+			SphinxQLConnection connection = Searchd.Open();
+			Assert.Throws<NotImplementedException>(() => new TransactionProxy().BeginTransaction(new RemoteConnectionHandle(connection)));
+			connection.Close();
+			Assert.Empty((IDictionary)typeof(TransactionProxy).GetField("transactions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 		}
 	}
 }

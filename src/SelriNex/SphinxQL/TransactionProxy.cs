@@ -9,10 +9,10 @@ namespace SelriNex.SphinxQL
 		public byte[] BeginTransaction(CommitContext context)
 		{
 			EnlistedTransaction transaction = new EnlistedTransaction(context, new CommittableTransaction());
-			TransactionProxy.transactions.Add(transaction.GetId(), transaction);
 			byte[] transmitterPropagationToken = TransactionInterop.GetTransmitterPropagationToken(transaction.GetTransaction());
 			Transaction transactionFromTransmitterPropagationToken = TransactionInterop.GetTransactionFromTransmitterPropagationToken(transmitterPropagationToken);
 			transactionFromTransmitterPropagationToken.EnlistVolatile(new TransactionProxy.EnlistmentNotifier(context), EnlistmentOptions.None);
+			TransactionProxy.transactions.Add(transaction.GetId(), transaction);
 			return transmitterPropagationToken;
 		}
 
@@ -23,6 +23,8 @@ namespace SelriNex.SphinxQL
 			if (flag)
 			{
 				transaction.GetTransaction().Commit();
+				transaction.GetTransaction().Dispose();
+				TransactionProxy.transactions.Remove(id);
 			}
 		}
 
@@ -33,6 +35,8 @@ namespace SelriNex.SphinxQL
 			if (flag)
 			{
 				transaction.GetTransaction().Rollback();
+				transaction.GetTransaction().Dispose();
+				TransactionProxy.transactions.Remove(id);
 			}
 		}
 
