@@ -95,7 +95,7 @@ namespace SelriNex.Tests
 			packet.SetHeader(new SearchCounters(payload.Length + 1));
 			packet.ReadPayload();
 			Assert.Equal("bad query", packet.GetMessage());
-			Assert.Equal(42000, packet.GetErrorCode());
+			Assert.Equal(1064, packet.GetErrorCode());
 		}
 	}
 }
