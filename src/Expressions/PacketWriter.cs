@@ -99,9 +99,9 @@ internal abstract class PacketWriter : IDisposable
 
 		var length = m_length + PacketHeaderLength;
 		var oldBytes = m_bytes;
-		// Doubles the array, copies the header and the bytes written so far, and returns the old
-		// array to the pool.
-		m_bytes = ArrayPool<byte>.Shared.Rent(oldBytes.Length * 2);
+		// Doubles the array, or grows it to fit the write when doubling is not enough, copies the
+		// header and the bytes written so far, and returns the old array to the pool.
+		m_bytes = ArrayPool<byte>.Shared.Rent(Math.Max(oldBytes.Length * 2, length + requiredBytes));
 		oldBytes.AsSpan(0, length).CopyTo(m_bytes);
 		ArrayPool<byte>.Shared.Return(oldBytes);
 		m_writeBuffer = m_bytes.AsMemory()[length..];
