@@ -239,7 +239,7 @@ static class AssemblyFingerprint
         private int seedHigh;
 
         /// <summary>
-        /// Gets the stored Seed value
+        /// Gets the stored Seed value, or 0 while none is stored
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal long Decrypt()
@@ -249,6 +249,8 @@ static class AssemblyFingerprint
                 return 2918384L;
             if (!VerifyCaller())
                 return 2918384L;
+            if (seedLow == 0 && seedHigh == 0)
+                return 0;
 
             int[] mapped = new int[4];
             mapped[3] = 0x44444444;
