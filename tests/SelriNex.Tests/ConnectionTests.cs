@@ -92,7 +92,7 @@ namespace SelriNex.Tests
 		{
 			byte[] payload = new byte[] { 0x28, 0x04 }.Concat(Encoding.UTF8.GetBytes("#42000bad query")).Concat(trailingZero ? new byte[] { 0 } : new byte[0]).ToArray();
 			ErrorPacket packet = new ErrorPacket { reader = new BinaryReader(new MemoryStream(payload)) };
-			packet.SetHeader(new SearchCounters(payload.Length + 1));
+			packet.SetHeader(new PacketHeader(payload.Length + 1));
 			packet.ReadPayload();
 			Assert.Equal("bad query", packet.GetMessage());
 			Assert.Equal(1064, packet.GetErrorCode());

@@ -31,9 +31,9 @@ namespace SelriNex.SphinxQL
 			return encoding.GetString(reader.ReadBytes((int)length));
 		}
 
-		internal static SearchCounters ReadPacketHeader(this BinaryReader reader)
+		internal static PacketHeader ReadPacketHeader(this BinaryReader reader)
 		{
-			return new SearchCounters(reader.ReadInt32() & 0xFFFFFF);
+			return new PacketHeader(reader.ReadInt32() & 0xFFFFFF);
 		}
 
 		internal static ushort ReadUInt16(this BinaryReader reader)

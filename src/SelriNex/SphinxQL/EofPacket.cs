@@ -25,7 +25,7 @@ namespace SelriNex.SphinxQL
 		internal override void ReadPayload()
 		{
 			this.ReadHeader();
-			this.payload = this.reader.ReadBytes(this.GetHeader().GetSecondValue());
+			this.payload = this.reader.ReadBytes(this.GetHeader().GetLength());
 			this.ParseBody();
 		}
 		
@@ -35,7 +35,7 @@ namespace SelriNex.SphinxQL
 			this.SetStatus((ColumnType)EndianBitConverter.ReadInt16(this.payload, 3));
 		}
 
-		internal static EofPacket Parse(SearchCounters header, byte[] data)
+		internal static EofPacket Parse(PacketHeader header, byte[] data)
 		{
 			EofPacket packet = new EofPacket(null);
 			packet.SetHeader(header);

@@ -8,7 +8,7 @@ namespace SelriNex.SphinxQL
 	{
 		internal override void ReadPayload()
 		{
-			byte[] array = this.reader.ReadBytes(this.GetHeader().GetSecondValue() - 1);
+			byte[] array = this.reader.ReadBytes(this.GetHeader().GetLength() - 1);
 			int num = (array[array.Length - 1] == 0) ? (array.Length - 9) : (array.Length - 8);
 			this.SetErrorCode(EndianBitConverter.ReadInt16(array, 0));
 			this.SetMessage(Encoding.UTF8.GetString(array, 8, num));

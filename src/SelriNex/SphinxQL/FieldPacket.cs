@@ -16,7 +16,7 @@ namespace SelriNex.SphinxQL
 		internal override void ReadPayload()
 		{
 			this.ReadHeader();
-			using (BinaryReader payload = new BinaryReader(new MemoryStream(this.reader.ReadBytes(this.GetHeader().GetSecondValue()))))
+			using (BinaryReader payload = new BinaryReader(new MemoryStream(this.reader.ReadBytes(this.GetHeader().GetLength()))))
 			{
 				BinaryReaderExtensions.ReadString(payload, Encoding.UTF8);
 				BinaryReaderExtensions.ReadString(payload, Encoding.UTF8);

@@ -8,7 +8,7 @@ namespace SelriNex.SphinxQL
 {
 	internal sealed class ResultSetPacket : ResultSetBase
 	{
-		internal ResultSetPacket(BinaryReader reader, SearchCounters header, int fieldCount, Encoding encoding) : base(reader)
+		internal ResultSetPacket(BinaryReader reader, PacketHeader header, int fieldCount, Encoding encoding) : base(reader)
 		{
 			this.encoding = encoding;
 			SetHeader(header);
@@ -184,8 +184,8 @@ namespace SelriNex.SphinxQL
 		
 		private void ReadNextPacket()
 		{
-			SearchCounters header = BinaryReaderExtensions.ReadPacketHeader(this.reader);
-			this.rowBuffer = this.reader.ReadBytes(header.GetSecondValue());
+			PacketHeader header = BinaryReaderExtensions.ReadPacketHeader(this.reader);
+			this.rowBuffer = this.reader.ReadBytes(header.GetLength());
 			bool flag = this.rowBuffer[0] == 254;
 			if (flag)
 			{

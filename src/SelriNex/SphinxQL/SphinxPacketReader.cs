@@ -14,12 +14,12 @@ namespace SelriNex.SphinxQL
 			this.reader = reader;
 		}
 
-		internal SearchCounters GetHeader()
+		internal PacketHeader GetHeader()
 		{
 			return header;
 		}
 
-		internal void SetHeader(SearchCounters value)
+		internal void SetHeader(PacketHeader value)
 		{
 			header = value;
 		}
@@ -45,6 +45,6 @@ namespace SelriNex.SphinxQL
 
 		internal BinaryReader reader;
 
-		private SearchCounters header;
+		private PacketHeader header;
 	}
 }

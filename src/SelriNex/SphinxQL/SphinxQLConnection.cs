@@ -61,7 +61,7 @@ namespace SelriNex.SphinxQL
 		{
 			List<IList<RowData>> rows = new List<IList<RowData>>();
 			Send(0, new[] { QueryCommand }.Concat(this.encoding.GetBytes(statement)).ToArray());
-			SearchCounters header = BinaryReaderExtensions.ReadPacketHeader(this.reader);
+			PacketHeader header = BinaryReaderExtensions.ReadPacketHeader(this.reader);
 			byte[] first = new byte[1];
 			this.socket.ReceiveAsync(first, 0, 1, SocketFlags.Peek).GetAwaiter().GetResult();
 			if (first[0] == ErrorMarker)
@@ -70,7 +70,7 @@ namespace SelriNex.SphinxQL
 			}
 			if (first[0] == 0)
 			{
-				this.reader.ReadBytes(header.GetSecondValue());
+				this.reader.ReadBytes(header.GetLength());
 				return rows;
 			}
 			ResultSetPacket result = new ResultSetPacket(this.reader, header, first[0], this.encoding);
@@ -158,7 +158,7 @@ namespace SelriNex.SphinxQL
 			return this.encoding.GetString(source.ReadBytes(IPAddress.NetworkToHostOrder(source.ReadInt32())));
 		}
 
-		private static void ThrowError(BinaryReader source, SearchCounters header)
+		private static void ThrowError(BinaryReader source, PacketHeader header)
 		{
 			source.ReadByte();
 			ErrorPacket error = new ErrorPacket { reader = source };
