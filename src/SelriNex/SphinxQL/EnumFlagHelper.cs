@@ -2,7 +2,7 @@ namespace SelriNex.SphinxQL
 {
 	internal static class EnumFlagHelper
 	{
-		internal static bool HasFlagSet(ColumnType value, ColumnType flag)
+		internal static bool HasFlagSet(ServerStatus value, ServerStatus flag)
 		{
 			return (value & flag) == flag;
 		}

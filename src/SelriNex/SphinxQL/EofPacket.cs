@@ -12,12 +12,12 @@ namespace SelriNex.SphinxQL
 			warningCount = value;
 		}
 
-		internal ColumnType GetStatus()
+		internal ServerStatus GetStatus()
 		{
 			return status;
 		}
 
-		private void SetStatus(ColumnType value)
+		private void SetStatus(ServerStatus value)
 		{
 			status = value;
 		}
@@ -32,7 +32,7 @@ namespace SelriNex.SphinxQL
 		private void ParseBody()
 		{
 			this.SetWarningCount(EndianBitConverter.ReadInt16(this.payload, 1));
-			this.SetStatus((ColumnType)EndianBitConverter.ReadInt16(this.payload, 3));
+			this.SetStatus((ServerStatus)EndianBitConverter.ReadInt16(this.payload, 3));
 		}
 
 		internal static EofPacket Parse(PacketHeader header, byte[] data)
@@ -53,6 +53,6 @@ namespace SelriNex.SphinxQL
 
 		private int warningCount;
 
-		private ColumnType status;
+		private ServerStatus status;
 	}
 }

@@ -74,12 +74,12 @@ namespace SelriNex.SphinxQL
 			authPluginDataPart2 = value;
 		}
 
-		internal ColumnType GetServerStatus()
+		internal ServerStatus GetServerStatus()
 		{
 			return serverStatus;
 		}
 
-		private void SetServerStatus(ColumnType value)
+		private void SetServerStatus(ServerStatus value)
 		{
 			serverStatus = value;
 		}
@@ -104,7 +104,7 @@ namespace SelriNex.SphinxQL
 			this.reader.ReadByte();
 			this.SetAuthMethod((AuthMethod)BinaryReaderExtensions.ReadUInt16(this.reader));
 			this.SetCharacterSet(this.reader.ReadByte());
-			this.SetServerStatus((ColumnType)this.reader.ReadUInt16());
+			this.SetServerStatus((ServerStatus)this.reader.ReadUInt16());
 			this.SetAuthPluginDataPart2(this.reader.ReadBytes(13));
 			this.SetReservedBytes(this.reader.ReadBytes(13));
 		}
@@ -132,7 +132,7 @@ namespace SelriNex.SphinxQL
 
 		private byte[] authPluginDataPart2;
 
-		private ColumnType serverStatus;
+		private ServerStatus serverStatus;
 
 		private AuthMethod authMethod;
 	}

@@ -191,7 +191,7 @@ namespace SelriNex.SphinxQL
 			{
 				this.isEof = true;
 				EofPacket eofPacket = EofPacket.Parse(header, this.rowBuffer);
-				this.SetCompleted(EnumFlagHelper.HasFlagSet(eofPacket.GetStatus(), ColumnType.HasMoreResults));
+				this.SetCompleted(EnumFlagHelper.HasFlagSet(eofPacket.GetStatus(), ServerStatus.HasMoreResults));
 			}
 		}
 		
@@ -222,7 +222,7 @@ namespace SelriNex.SphinxQL
 		{
 			EofPacket eofPacket = new EofPacket(this.reader);
 			eofPacket.ReadPayload();
-			this.SetCompleted(EnumFlagHelper.HasFlagSet(eofPacket.GetStatus(), ColumnType.HasMoreResults));
+			this.SetCompleted(EnumFlagHelper.HasFlagSet(eofPacket.GetStatus(), ServerStatus.HasMoreResults));
 		}
 
 		

@@ -5,7 +5,7 @@ namespace SelriNex.SphinxQL
 	/// The server status word.
 	/// </summary>
 	[Flags]
-	internal enum ColumnType
+	internal enum ServerStatus
 	{
 		HasMoreResults = 8
 	}
