@@ -8,14 +8,14 @@ namespace SelriNex.SphinxQL
 		{
 		}
 
-		internal int GetPosition()
+		internal int GetFieldCount()
 		{
-			return position;
+			return fieldCount;
 		}
 
-		protected void SetPosition(int value)
+		protected void SetFieldCount(int value)
 		{
-			position = value;
+			fieldCount = value;
 		}
 
 		protected void SetCompleted(bool value)
@@ -29,7 +29,7 @@ namespace SelriNex.SphinxQL
 
 		internal abstract IList<RowData> GetRows();
 
-		private int position;
+		private int fieldCount;
 
 		private bool completed;
 	}

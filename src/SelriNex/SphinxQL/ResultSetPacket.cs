@@ -12,7 +12,7 @@ namespace SelriNex.SphinxQL
 		{
 			this.encoding = encoding;
 			SetHeader(header);
-			SetPosition(fieldCount);
+			SetFieldCount(fieldCount);
 		}
 
 		internal IList<RowMetadata> GetMetadata()
@@ -209,8 +209,8 @@ namespace SelriNex.SphinxQL
 
 		private void ReadColumnDefinitions()
 		{
-			this.SetColumnDefinitions(new List<FieldPacket>(this.GetPosition()));
-			for (int i = 0; i < this.GetPosition(); i++)
+			this.SetColumnDefinitions(new List<FieldPacket>(this.GetFieldCount()));
+			for (int i = 0; i < this.GetFieldCount(); i++)
 			{
 				FieldPacket field = new FieldPacket(this.reader);
 				field.ReadPayload();
