@@ -40,7 +40,7 @@ namespace SelriNex.SphinxQL
 			return expression as MemberExpression;
 		}
 		
-		internal static object GetValue2(this MemberInfo memberInfo, object target)
+		internal static object GetValue(this MemberInfo memberInfo, object target)
 		{
 			MemberTypes memberType = memberInfo.MemberType;
 			object result;
