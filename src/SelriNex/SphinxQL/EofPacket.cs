@@ -40,9 +40,8 @@ namespace SelriNex.SphinxQL
 			EofPacket packet = new EofPacket(null);
 			packet.SetHeader(header);
 			packet.payload = data;
-			EofPacket packet2 = packet;
-			packet2.ParseBody();
-			return packet2;
+			packet.ParseBody();
+			return packet;
 		}
 
 		protected override void TraceDebug(string message)

@@ -8,10 +8,10 @@ namespace SelriNex.SphinxQL
 	{
 		internal override void ReadPayload()
 		{
-			byte[] array = this.reader.ReadBytes(this.GetHeader().GetLength() - 1);
-			int num = (array[array.Length - 1] == 0) ? (array.Length - 9) : (array.Length - 8);
-			this.SetErrorCode(EndianBitConverter.ReadInt16(array, 0));
-			this.SetMessage(Encoding.UTF8.GetString(array, 8, num));
+			byte[] payload = this.reader.ReadBytes(this.GetHeader().GetLength() - 1);
+			int messageLength = (payload[payload.Length - 1] == 0) ? (payload.Length - 9) : (payload.Length - 8);
+			this.SetErrorCode(EndianBitConverter.ReadInt16(payload, 0));
+			this.SetMessage(Encoding.UTF8.GetString(payload, 8, messageLength));
 		}
 
 		protected override void TraceDebug(string message)

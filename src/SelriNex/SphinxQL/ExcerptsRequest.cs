@@ -18,63 +18,52 @@ namespace SelriNex.SphinxQL
 
 		protected override void WriteContent(SphinxBinaryWriter writer)
 		{
-			int num = 1;
-			bool exactPhrase = this.options.ExactPhrase;
-			if (exactPhrase)
+			int flags = 1;
+			if (this.options.ExactPhrase)
 			{
-				num |= 2;
+				flags |= 2;
 			}
-			bool singlePassage = this.options.SinglePassage;
-			if (singlePassage)
+			if (this.options.SinglePassage)
 			{
-				num |= 4;
+				flags |= 4;
 			}
-			bool useBoundaries = this.options.UseBoundaries;
-			if (useBoundaries)
+			if (this.options.UseBoundaries)
 			{
-				num |= 8;
+				flags |= 8;
 			}
-			bool weightOrder = this.options.WeightOrder;
-			if (weightOrder)
+			if (this.options.WeightOrder)
 			{
-				num |= 16;
+				flags |= 16;
 			}
-			bool queryMode = this.options.QueryMode;
-			if (queryMode)
+			if (this.options.QueryMode)
 			{
-				num |= 32;
+				flags |= 32;
 			}
-			bool forceAllWords = this.options.ForceAllWords;
-			if (forceAllWords)
+			if (this.options.ForceAllWords)
 			{
-				num |= 64;
+				flags |= 64;
 			}
-			bool loadFiles = this.options.LoadFiles;
-			if (loadFiles)
+			if (this.options.LoadFiles)
 			{
-				num |= 128;
+				flags |= 128;
 			}
-			bool allowEmpty = this.options.AllowEmpty;
-			if (allowEmpty)
+			if (this.options.AllowEmpty)
 			{
-				num |= 256;
+				flags |= 256;
 			}
-			bool emitZones = this.options.EmitZones;
-			if (emitZones)
+			if (this.options.EmitZones)
 			{
-				num |= 512;
+				flags |= 512;
 			}
-			bool v = this.version >= SphinxVersion.V202;
-			if (v)
+			if (this.version >= SphinxVersion.V202)
 			{
-				bool loadFilesScattered = this.options.LoadFilesScattered;
-				if (loadFilesScattered)
+				if (this.options.LoadFilesScattered)
 				{
-					num |= 1024;
+					flags |= 1024;
 				}
 			}
 			writer.Write(0);
-			writer.Write(num);
+			writer.Write(flags);
 			writer.Write(this.index);
 			writer.Write(this.words);
 			writer.Write(this.options.BeforeMatch);

@@ -62,8 +62,7 @@ namespace SelriNex.SphinxQL
 				}
 				else
 				{
-					bool flag2 = !this.firstRowReturned;
-					if (flag2)
+					if (!this.firstRowReturned)
 					{
 						this.firstRowReturned = true;
 						result = this.ReadRow();
@@ -85,18 +84,17 @@ namespace SelriNex.SphinxQL
 
 		internal int CountRemainingRows()
 		{
-			int num = 0;
+			int count = 0;
 			while (!this.isEof)
 			{
 				this.ReadNextPacket();
-				bool flag = !this.isEof;
-				if (flag)
+				if (!this.isEof)
 				{
-					num++;
+					count++;
 				}
 			}
 
-			return num;
+			return count;
 		}
 
 		protected override void TraceDebug(string message)
@@ -105,9 +103,8 @@ namespace SelriNex.SphinxQL
 		
 		private IList<RowData> ReadRow()
 		{
-			bool flag = this.isEof;
 			IList<RowData> result;
-			if (flag)
+			if (this.isEof)
 			{
 				result = null;
 			}
@@ -121,29 +118,27 @@ namespace SelriNex.SphinxQL
 						RowData rowData = new RowData();
 						rowData.SetColumnName(this.GetColumnDefinitions()[i].ColumnName());
 						rowData.SetColumnType(this.GetColumnDefinitions()[i].ColumnType());
-						RowData rowData2 = rowData;
 						string text = BinaryReaderExtensions.ReadString(binaryReader, this.encoding);
-						bool flag2 = text != null;
-						if (flag2)
+						if (text != null)
 						{
 							try
 							{
 								switch (this.GetColumnDefinitions()[i].ColumnType())
 								{
 								case MySqlType.Decimal:
-									rowData2.SetValue(decimal.Parse(text, CultureInfo.InvariantCulture));
+									rowData.SetValue(decimal.Parse(text, CultureInfo.InvariantCulture));
 									break;
 								case MySqlType.Long:
-									rowData2.SetValue(long.Parse(text, CultureInfo.InvariantCulture));
+									rowData.SetValue(long.Parse(text, CultureInfo.InvariantCulture));
 									break;
 								case MySqlType.LongLong:
-									rowData2.SetValue(decimal.Parse(text, CultureInfo.InvariantCulture));
+									rowData.SetValue(decimal.Parse(text, CultureInfo.InvariantCulture));
 									break;
 								case MySqlType.Float:
-									rowData2.SetValue(float.Parse(text, CultureInfo.InvariantCulture));
+									rowData.SetValue(float.Parse(text, CultureInfo.InvariantCulture));
 									break;
 								case MySqlType.String:
-									rowData2.SetValue(text);
+									rowData.SetValue(text);
 									break;
 								default:
 									throw new ArgumentOutOfRangeException(string.Empty, "Unknown MySQL data type when mapping value to CLR type");
@@ -151,15 +146,15 @@ namespace SelriNex.SphinxQL
 							}
 							catch (FormatException innerException)
 							{
-								throw new SphinxQLException(string.Format("The value: {0}, is not valid for the type: {1}", text, rowData2.GetColumnName()), innerException);
+								throw new SphinxQLException(string.Format("The value: {0}, is not valid for the type: {1}", text, rowData.GetColumnName()), innerException);
 							}
 						}
 						else
 						{
-							rowData2.SetValue(null);
-							rowData2.SetIsSet(true);
+							rowData.SetValue(null);
+							rowData.SetIsSet(true);
 						}
-						list.Add(rowData2);
+						list.Add(rowData);
 					}
 					this.rowsRead++;
 					result = list;
@@ -171,8 +166,7 @@ namespace SelriNex.SphinxQL
 		private void CheckForRows()
 		{
 			this.ReadNextPacket();
-			bool flag = this.isEof;
-			if (flag)
+			if (this.isEof)
 			{
 				this.hasRows = false;
 			}
@@ -186,8 +180,7 @@ namespace SelriNex.SphinxQL
 		{
 			PacketHeader header = BinaryReaderExtensions.ReadPacketHeader(this.reader);
 			this.rowBuffer = this.reader.ReadBytes(header.GetLength());
-			bool flag = this.rowBuffer[0] == 254;
-			if (flag)
+			if (this.rowBuffer[0] == 254)
 			{
 				this.isEof = true;
 				EofPacket eofPacket = EofPacket.Parse(header, this.rowBuffer);
@@ -198,12 +191,12 @@ namespace SelriNex.SphinxQL
 		private void BuildMetadata()
 		{
 			this.metadata = new List<RowMetadata>(this.GetColumnDefinitions().Count);
-			int num = 0;
+			int ordinal = 0;
 			for (int i = 0; i < this.GetColumnDefinitions().Count; i++)
 			{
 				FieldPacket field = this.GetColumnDefinitions()[i];
 				bool isPrimaryKey = i == 0;
-				this.metadata.Add(new RowMetadata(num++, field.ColumnName(), field.ClrType(), isPrimaryKey, field.TableName(), field.OriginalTableName(), field.OriginalColumnName(), field.ColumnLength()));
+				this.metadata.Add(new RowMetadata(ordinal++, field.ColumnName(), field.ClrType(), isPrimaryKey, field.TableName(), field.OriginalTableName(), field.OriginalColumnName(), field.ColumnLength()));
 			}
 		}
 
