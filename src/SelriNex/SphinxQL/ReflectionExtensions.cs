@@ -8,13 +8,11 @@ namespace SelriNex.SphinxQL
 		internal static MemberInfo GetMemberInfo(this Expression expression)
 		{
 			LambdaExpression lambdaExpression = (LambdaExpression)expression;
-			bool flag = lambdaExpression.Body is UnaryExpression;
 			MemberExpression result;
-			if (flag)
+			if (lambdaExpression.Body is UnaryExpression)
 			{
 				UnaryExpression unaryExpression = (UnaryExpression)lambdaExpression.Body;
-				MemberExpression memberExpression = (MemberExpression)unaryExpression.Operand;
-				result = memberExpression;
+				result = (MemberExpression)unaryExpression.Operand;
 			}
 			else
 			{
@@ -26,14 +24,12 @@ namespace SelriNex.SphinxQL
 		internal static MemberExpression GetMemberExpression(this Expression expression)
 		{
 			UnaryExpression unaryExpression = expression as UnaryExpression;
-			bool flag = unaryExpression != null;
-			if (flag)
+			if (unaryExpression != null)
 			{
 				expression = unaryExpression.Operand;
 			}
 			LambdaExpression lambdaExpression = expression as LambdaExpression;
-			bool flag2 = lambdaExpression != null;
-			if (flag2)
+			if (lambdaExpression != null)
 			{
 				return lambdaExpression.Body.GetMemberExpression();
 			}
@@ -62,22 +58,16 @@ namespace SelriNex.SphinxQL
 		internal static Type GetMemberType(this MemberInfo memberInfo)
 		{
 			FieldInfo fieldInfo = memberInfo as FieldInfo;
-			bool flag = fieldInfo != null;
-			Type fieldType;
-			if (flag)
+			if (fieldInfo != null)
 			{
-				fieldType = fieldInfo.FieldType;
-				return fieldType;
+				return fieldInfo.FieldType;
 			}
 			PropertyInfo propertyInfo = memberInfo as PropertyInfo;
-			bool flag2 = propertyInfo != null;
-			if (flag2)
+			if (propertyInfo != null)
 			{
-				fieldType = propertyInfo.PropertyType;
-				return fieldType;
+				return propertyInfo.PropertyType;
 			}
-			fieldType = null;
-			return fieldType;
+			return null;
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace SelriNex.SphinxQL
 			{
 				try
 				{
-					int result = ((Socket)((TaskCompletionSource<int>)ar.AsyncState).Task.AsyncState).EndReceive(ar);
+					int result = socket.EndReceive(ar);
 					taskCompletionSource.TrySetResult(result);
 				}
 				catch (Exception exception)

@@ -19,8 +19,7 @@ namespace SelriNex.SphinxQL
 		public void CommitTransaction(Guid id)
 		{
 			EnlistedTransaction transaction = TransactionProxy.FindTransaction(id);
-			bool flag = transaction != null;
-			if (flag)
+			if (transaction != null)
 			{
 				transaction.GetTransaction().Commit();
 				transaction.GetTransaction().Dispose();
@@ -31,8 +30,7 @@ namespace SelriNex.SphinxQL
 		public void RollbackTransaction(Guid id)
 		{
 			EnlistedTransaction transaction = TransactionProxy.FindTransaction(id);
-			bool flag = transaction != null;
-			if (flag)
+			if (transaction != null)
 			{
 				transaction.GetTransaction().Rollback();
 				transaction.GetTransaction().Dispose();
@@ -42,8 +40,7 @@ namespace SelriNex.SphinxQL
 
 		public static TransactionProxy GetProxy()
 		{
-			bool flag = TransactionProxy.instance == null;
-			if (flag)
+			if (TransactionProxy.instance == null)
 			{
 				AppDomain appDomain = AppDomain.CreateDomain("SelriNexProxy", AppDomain.CurrentDomain.Evidence, AppDomain.CurrentDomain.SetupInformation);
 				TransactionProxy.instance = (TransactionProxy)appDomain.CreateInstanceAndUnwrap(typeof(TransactionProxy).Assembly.FullName, typeof(TransactionProxy).FullName);
@@ -55,9 +52,8 @@ namespace SelriNex.SphinxQL
 
 		private static EnlistedTransaction FindTransaction(Guid id)
 		{
-			bool flag = TransactionProxy.transactions.ContainsKey(id);
 			EnlistedTransaction result;
-			if (flag)
+			if (TransactionProxy.transactions.ContainsKey(id))
 			{
 				result = TransactionProxy.transactions[id];
 			}
