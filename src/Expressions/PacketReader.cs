@@ -1,6 +1,6 @@
 /*
  * Reads values from one received packet in order by advancing a single cursor, m_index, which is
- * exposed as RemainingByteCount and counts from the start of the packet. The constructor first
+ * exposed as Offset and counts from the start of the packet. The constructor first
  * decodes the four-byte header: three bytes of payload length, then the sequence number. Each read
  * calls ThrowIfFinished, which fails when the cursor reaches the packet length. The read then
  * slices at the cursor and skips past the bytes it consumed.
@@ -27,7 +27,7 @@ internal struct PacketReader
 	[SharedMarker]
 	internal byte PeekFirstByte() => Packet.Span[PacketHeaderLength];
 
-	internal bool HasUnreadBytes() => RemainingByteCount < Packet.Length;
+	internal bool HasUnreadBytes() => Offset < Packet.Length;
 
 	[SharedMarker]
 	internal int GetSequenceNumber() => m_sequenceNumber;
@@ -39,7 +39,7 @@ internal struct PacketReader
 
 	private void SetPayloadEnd(int value) => m_payloadEnd = value;
 
-	private int RemainingByteCount
+	private int Offset
 	{
 		[SharedMarker]
 		get => m_index;
@@ -55,7 +55,7 @@ internal struct PacketReader
 	public byte ReadByte()
 	{
 		ThrowIfFinished();
-		var value = Packet.Span[RemainingByteCount];
+		var value = Packet.Span[Offset];
 		Skip();
 		return value;
 	}
@@ -63,7 +63,7 @@ internal struct PacketReader
 	public ReadOnlyMemory<byte> ReadBytes(int length)
 	{
 		ThrowIfFinished();
-		var value = Packet.Slice(RemainingByteCount, length);
+		var value = Packet.Slice(Offset, length);
 		Skip(length);
 		return value;
 	}
@@ -74,8 +74,8 @@ internal struct PacketReader
 		// The payload end is measured from after the header, so adding PacketHeaderLength gives
 		// the absolute end offset. With a payload of 10 bytes and the cursor at 6, this reads 8
 		// bytes.
-		var length = GetPayloadEnd() - RemainingByteCount + PacketHeaderLength;
-		var value = Packet.Slice(RemainingByteCount, length);
+		var length = GetPayloadEnd() - Offset + PacketHeaderLength;
+		var value = Packet.Slice(Offset, length);
 		Skip(length);
 		return value;
 	}
@@ -83,7 +83,7 @@ internal struct PacketReader
 	public short ReadInt16()
 	{
 		ThrowIfFinished();
-		var value = BinaryPrimitives.ReadInt16LittleEndian(Packet.Span.Slice(RemainingByteCount, 2));
+		var value = BinaryPrimitives.ReadInt16LittleEndian(Packet.Span.Slice(Offset, 2));
 		Skip(2);
 		return value;
 	}
@@ -91,7 +91,7 @@ internal struct PacketReader
 	public ushort ReadUInt16()
 	{
 		ThrowIfFinished();
-		var value = BinaryPrimitives.ReadUInt16LittleEndian(Packet.Span.Slice(RemainingByteCount, 2));
+		var value = BinaryPrimitives.ReadUInt16LittleEndian(Packet.Span.Slice(Offset, 2));
 		Skip(2);
 		return value;
 	}
@@ -99,7 +99,7 @@ internal struct PacketReader
 	public int ReadInt32()
 	{
 		ThrowIfFinished();
-		var value = BinaryPrimitives.ReadInt32LittleEndian(Packet.Span.Slice(RemainingByteCount, 4));
+		var value = BinaryPrimitives.ReadInt32LittleEndian(Packet.Span.Slice(Offset, 4));
 		Skip(4);
 		return value;
 	}
@@ -113,7 +113,7 @@ internal struct PacketReader
 		{
 			var shift = i * 8;
 			// Assembles the bytes little-endian, so 34 12 read with length 2 gives 0x1234.
-			value |= unchecked(Packet.Span[RemainingByteCount + i] << shift);
+			value |= unchecked(Packet.Span[Offset + i] << shift);
 		}
 		Skip(actualLength);
 		return value;
@@ -126,7 +126,7 @@ internal struct PacketReader
 		for (var i = 0; i < 8; i++)
 		{
 			var shift = i * 8;
-			value |= (long) Packet.Span[RemainingByteCount + i] << shift;
+			value |= (long) Packet.Span[Offset + i] << shift;
 		}
 		Skip(8);
 		return value;
@@ -136,7 +136,7 @@ internal struct PacketReader
 	{
 		ThrowIfFinished();
 		var length = ReadStringLengthInternal();
-		var value = Packet.Slice(RemainingByteCount, length);
+		var value = Packet.Slice(Offset, length);
 		// Without alwaysCopy the result shares the packet's memory, so a copy is needed when the
 		// value must outlive that buffer.
 		if (alwaysCopy)
@@ -176,22 +176,22 @@ internal struct PacketReader
 	public string ReadNullTerminatedString(Encoding encoding)
 	{
 		ThrowIfFinished();
-		var start = RemainingByteCount;
+		var start = Offset;
 		// Scans to the first zero byte or to the end of the packet and decodes the bytes between.
 		// It then consumes the terminator if one is present, so a string with no terminator still
 		// returns the rest of the packet.
 		while (HasUnreadBytes())
 		{
 			var bytes = Packet;
-			var currentValue = bytes.Span[RemainingByteCount];
+			var currentValue = bytes.Span[Offset];
 			if (currentValue == 0)
 				break;
 			Skip();
 		}
-		var value = ConversionExtensions.GetString(encoding, Packet.Span.Slice(start, RemainingByteCount - start));
+		var value = ConversionExtensions.GetString(encoding, Packet.Span.Slice(start, Offset - start));
 		if (HasUnreadBytes())
 		{
-			if (Packet.Span[RemainingByteCount] == 0)
+			if (Packet.Span[Offset] == 0)
 				Skip();
 		}
 		return value;
@@ -202,7 +202,7 @@ internal struct PacketReader
 		ThrowIfFinished();
 		// The marker 0xFB means NULL and yields an empty memory; any other marker is read as
 		// length-encoded bytes.
-		if (Packet.Span[RemainingByteCount] == 0xFB)
+		if (Packet.Span[Offset] == 0xFB)
 		{
 			Skip();
 			return default;
@@ -216,7 +216,7 @@ internal struct PacketReader
 	private int ReadStringLengthInternal()
 	{
 		ThrowIfFinished();
-		int length = Packet.Span[RemainingByteCount];
+		int length = Packet.Span[Offset];
 		Skip();
 		// Uses the same markers as ReadLengthEncodedInteger, except that 0xfb is rejected because
 		// a length cannot be NULL, and 0xfe is followed by a four-byte length.
@@ -246,11 +246,11 @@ internal struct PacketReader
 
 	private void ThrowIfFinished()
 	{
-		if (RemainingByteCount == Packet.Length)
+		if (Offset == Packet.Length)
 			ThrowHelper.HaltEndOfStream2();
 	}
 
-	private void Skip(int skip = 1) => RemainingByteCount += skip;
+	private void Skip(int skip = 1) => Offset += skip;
 
 	private const int PacketHeaderLength = 4;
 	private ReadOnlyMemory<byte> m_bytes;
