@@ -26,25 +26,23 @@ namespace SelriNex.SphinxQL
 		internal MappedMember BuildConventionField(IList<MappedMember> list, PropertyMapping attributeRef, MemberInfo memberInfo)
 		{
 			Type type = memberInfo.GetMemberType();
-			bool flag = true;
+			bool aliased = true;
 			bool isConvention = this.store.Conventions.GetConventionFilter()(type);
-			bool flag2 = type == typeof(string) || ConventionTypeExtensions.IsNumericEnumerable(type) || type.IsEnum;
-			if (flag2)
+			if (type == typeof(string) || ConventionTypeExtensions.IsNumericEnumerable(type) || type.IsEnum)
 			{
-				flag = (this.sphinxVersion <= 3135 || this.sphinxVersion >= 3341);
+				aliased = (this.sphinxVersion <= 3135 || this.sphinxVersion >= 3341);
 			}
 			else
 			{
-				bool flag3 = isConvention;
-				if (flag3)
+				if (isConvention)
 				{
-					flag = false;
+					aliased = false;
 				}
 			}
 			MappedMember mappedMember = new MappedMember(attributeRef.Type);
 			mappedMember.SetMember(memberInfo);
 			mappedMember.SetExpression(attributeRef);
-			mappedMember.SetName(flag ? ColumnListExtensions.GenerateAlias(list) : string.Empty);
+			mappedMember.SetName(aliased ? ColumnListExtensions.GenerateAlias(list) : string.Empty);
 			mappedMember.SetComputed(isConvention);
 			return mappedMember;
 		}
