@@ -28,7 +28,7 @@ internal sealed class ChunkedPacketWriter : PacketWriter
 		// The first chunk also carries command byte 3, so it takes one body byte less. For
 		// example, 0x01000000 body bytes become a first chunk of 0xfffffe bytes and a second chunk
 		// of 2 bytes.
-		var packetLength = bytesRemaining < c_maxPacketSize - 1 ? bytesRemaining : (int) c_maxPacketSize - 1;
+		var packetLength = bytesRemaining < c_maxPacketSize - 1 ? bytesRemaining : c_maxPacketSize - 1;
 
 		var packetSize = packetLength + 1;
 		writer.Write((m_sequenceNumber << 24) + packetSize);
@@ -40,7 +40,7 @@ internal sealed class ChunkedPacketWriter : PacketWriter
 
 		while (bytesRemaining > 0)
 		{
-			packetLength = bytesRemaining < c_maxPacketSize ? bytesRemaining : (int) c_maxPacketSize;
+			packetLength = bytesRemaining < c_maxPacketSize ? bytesRemaining : c_maxPacketSize;
 
 			writer.Write((++m_sequenceNumber << 24) + packetLength);
 			writer.Write(m_bytes, payloadIndex, packetLength);
