@@ -32,7 +32,7 @@ namespace SelriNex.SphinxQL
 
 		internal static Task<int> ReceiveAsync(this Socket socket, byte[] buffer, int offset, int size, SocketFlags socketFlags)
 		{
-			TaskCompletionSource<int> taskCompletionSource = new TaskCompletionSource<int>(socket);
+			TaskCompletionSource<int> taskCompletionSource = new TaskCompletionSource<int>();
 			socket.BeginReceive(buffer, offset, size, socketFlags, delegate(IAsyncResult ar)
 			{
 				try
@@ -44,7 +44,7 @@ namespace SelriNex.SphinxQL
 				{
 					taskCompletionSource.TrySetException(exception);
 				}
-			}, taskCompletionSource);
+			}, null);
 			return taskCompletionSource.Task;
 		}
 
